@@ -69,7 +69,7 @@ namespace BeltaTia
                     _ini_file_watcher = null;
                 }
                 _ini_file_watcher = new FileSystemWatcher(path);
-                _ini_file_watcher.NotifyFilter = NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
+                _ini_file_watcher.NotifyFilter = NotifyFilters.Size | NotifyFilters.LastWrite;
                 _ini_file_watcher.Filter = INI_FILE_NAME;
                 _ini_file_watcher.Changed += new FileSystemEventHandler(OnChanged);
                 _ini_file_watcher.EnableRaisingEvents = true;
