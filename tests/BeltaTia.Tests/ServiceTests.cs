@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -41,13 +39,13 @@ namespace BeltaTia
             WaitFor(() => File.Exists("/tmp/CoreFxPipe_" + _name));
         }
 
-        private void Send(string auth_password, params string[] lines)
+        private void Send(string auth_password, string line)
         {
             using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", _name, PipeDirection.Out))
             {
                 pipe.Connect(5000);
                 using (StreamWriter writer = new StreamWriter(pipe))
-                    writer.Write(string.Join("\n", new[] { "agent " + auth_password }.Concat(lines)) + "\n");
+                    writer.Write("agent " + auth_password + "\n" + line + "\n");
             }
         }
 
