@@ -34,7 +34,7 @@ namespace BeltaTia
             try
             {
                 List<Utils.IP4Addr> nics = Utils.GetIPAddress(az.bk.aA(), NetworkInterfaceType.Ethernet);
-                foreach (var nic in nics)
+                foreach (var nic in nics) try
                 {
                     CancellationTokenSource ct_source = new CancellationTokenSource();
                     var request = new RestRequest(string.Format(az.bk.aL(), nic.MACAddress), Method.Get);
@@ -67,6 +67,10 @@ namespace BeltaTia
 
                     Logger.INFO(string.Format(az.bk.ao(), nic.MACAddress));
                     return nic.MACAddress;
+                }
+                catch (Exception e)
+                {
+                    Logger.ERROR(string.Format(az.bk.aP(), e.Message, e.ToString()));
                 }
             }
             catch (Exception e)
