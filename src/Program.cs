@@ -41,10 +41,10 @@ namespace BeltaTia
                 await _baremetal.SetDeeplink(node_uuid, id, password);
         }
 
-        private async void OnSendDeeplinkRemoteConnectStat(string sever_id, string client_id, DeepLinkConnectState stat)
+        private async void OnSendDeeplinkRemoteConnectStat(string server_id, string client_id, DeepLinkConnectState stat)
         {
             if (Config.Instance.RemoteConnectNotify)
-                await _baremetal.NotifyDeeplinkConnect(sever_id, client_id, stat);
+                await _baremetal.NotifyDeeplinkConnect(server_id, client_id, stat);
         }
     }
 }
